@@ -11,6 +11,7 @@ using Shooterlatro.Core;
 using UnityEngine;
 using Shooterlatro.Shaders.DynamicWorldChange;
 using Shooterlatro.Game;
+using Shooterlatro.Worlds;
 
 namespace LuckyShot.CustomWorldAPI
 {
