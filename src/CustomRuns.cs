@@ -200,7 +200,7 @@ namespace LuckyShot.CustomWorldAPI
                 // unregistered with its owner unchanged.
                 if (Runs.ContainsKey(run.Id)) return null; // duplicate
                 // An explicit owner argument overrides any owner set earlier with WithOwner.
-                run.OwnerModId = ownerModId ?? InferOwner();
+                run.OwnerModId = ownerModId ?? run.OwnerModId ?? InferOwner();
                 Runs[run.Id] = run;
                 run.IsRegistered = true;
             }
@@ -227,20 +227,17 @@ namespace LuckyShot.CustomWorldAPI
         /// <summary>Wipe all sequences, raising Aborted for each.</summary>
         public static void Cleanup()
         {
-            // Aborted handlers run while the lock is held, so a handler that calls into CustomRuns
-            // from another thread would block. Same-thread calls re-enter the Monitor lock.
+            // As in Abort, the runs are removed under the lock and Aborted is raised outside it.
+            List<CustomRun> removed;
             lock (Sync)
             {
-                var ids = new List<string>();
-                foreach (var kv in Runs)
-                {
-                    kv.Value.IsRegistered = false;
-                    ids.Add(kv.Key);
-                    try { Aborted?.Invoke(kv.Value); } catch { }
-                }
-                // Removal is deferred to a second loop because changing a Dictionary while
-                // enumerating it throws.
-                foreach (var id in ids) Runs.Remove(id);
+                removed = new List<CustomRun>(Runs.Values);
+                foreach (var r in removed) r.IsRegistered = false;
+                Runs.Clear();
+            }
+            foreach (var r in removed)
+            {
+                try { Aborted?.Invoke(r); } catch { }
             }
         }
 
@@ -307,12 +304,15 @@ namespace LuckyShot.CustomWorldAPI
         {
             try
             {
-                // This names the assembly that called InferOwner. Because InferOwner is only
-                // called from Register, it names this library or whatever called Register, not
-                // always the mod.
-                var a = System.Reflection.Assembly.GetCallingAssembly();
-                var name = a?.GetName()?.Name;
-                return string.IsNullOrEmpty(name) ? "unknown" : name;
+                // The first frame on the call stack outside this library is the mod that called
+                // Register.
+                var self = typeof(CustomRuns).Assembly;
+                foreach (var f in new System.Diagnostics.StackTrace().GetFrames())
+                {
+                    var a = f.GetMethod()?.DeclaringType?.Assembly;
+                    if (a != null && a != self) return a.GetName().Name ?? "unknown";
+                }
+                return "unknown";
             }
             catch { return "unknown"; }
         }

@@ -162,7 +162,7 @@ namespace LuckyShot.CustomWorldAPI
                     Pending.Exists(x => string.Equals(x.Id, world.Id, StringComparison.OrdinalIgnoreCase)))
                     return null; // duplicate Id
 
-                world.OwnerModId = ownerModId ?? InferOwner();
+                world.OwnerModId = ownerModId ?? world.OwnerModId ?? InferOwner();
                 EnsureHook();
                 // InjectNow raises Registered inside the lock, unlike the events in CustomRuns.
                 if (ScenarioInjector.ManagerAvailable()) InjectNow(world);
@@ -299,12 +299,15 @@ namespace LuckyShot.CustomWorldAPI
         {
             try
             {
-                // This names the assembly that called InferOwner. Because InferOwner is only
-                // called from Register, it names this library or whatever called Register, not
-                // always the mod.
-                var a = System.Reflection.Assembly.GetCallingAssembly();
-                var name = a?.GetName()?.Name;
-                return string.IsNullOrEmpty(name) ? "unknown" : name;
+                // The first frame on the call stack outside this library is the mod that called
+                // Register.
+                var self = typeof(CustomWorlds).Assembly;
+                foreach (var f in new System.Diagnostics.StackTrace().GetFrames())
+                {
+                    var a = f.GetMethod()?.DeclaringType?.Assembly;
+                    if (a != null && a != self) return a.GetName().Name ?? "unknown";
+                }
+                return "unknown";
             }
             catch { return "unknown"; }
         }

@@ -105,5 +105,29 @@ namespace LuckyShot.CustomWorldAPI.Tests
             Assert.Empty(CustomRuns.All);
             Assert.Equal(new[] { "Aborted a", "Aborted c", "Aborted d" }, Events.Where(e => e.StartsWith("Aborted")).OrderBy(e => e));
         }
+
+        [Fact]
+        public void CleanupRaisesAbortedOutsideTheWalk()
+        {
+            CustomRun.Create("a").Register();
+            CustomRun.Create("b").Register();
+            Action<CustomRun> again = r => { if (r.Id == "a") CustomRun.Create("a2").Register(); };
+            CustomRuns.Aborted += again;
+            try { CustomRuns.Cleanup(); }
+            finally { CustomRuns.Aborted -= again; }
+
+            Assert.Equal(new[] { "a2" }, Array.ConvertAll(CustomRuns.Names(), n => n.Split(' ')[0]));
+        }
+
+        [Fact]
+        public void OwnerIsTheArgumentElseWithOwnerElseTheCallingMod()
+        {
+            Assert.Equal("arg", CustomWorld.Create("ice").WithOwner("mymod").Register("arg").OwnerModId);
+            Assert.Equal("mymod", CustomWorld.Create("fire").WithOwner("mymod").Register().OwnerModId);
+            Assert.Equal("Tests", CustomWorld.Create("mud").Register().OwnerModId);
+            Assert.Equal("arg", CustomRun.Create("a").WithOwner("mymod").Register("arg").OwnerModId);
+            Assert.Equal("mymod", CustomRun.Create("b").WithOwner("mymod").Register().OwnerModId);
+            Assert.Equal("Tests", CustomRuns.Register(CustomRun.Create("c")).OwnerModId);
+        }
     }
 }
