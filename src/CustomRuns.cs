@@ -200,7 +200,7 @@ namespace LuckyShot.CustomWorldAPI
                 // unregistered with its owner unchanged.
                 if (Runs.ContainsKey(run.Id)) return null; // duplicate
                 // An explicit owner argument overrides any owner set earlier with WithOwner.
-                run.OwnerModId = ownerModId ?? run.OwnerModId ?? InferOwner();
+                run.OwnerModId = ownerModId ?? run.OwnerModId ?? CustomWorlds.InferOwner();
                 Runs[run.Id] = run;
                 run.IsRegistered = true;
             }
@@ -298,23 +298,6 @@ namespace LuckyShot.CustomWorldAPI
             foreach (var r in All)
                 names.Add(r.Id + " - " + r.DisplayName + " [" + r.Worlds.Count + "]");
             return names.ToArray();
-        }
-
-        private static string InferOwner()
-        {
-            try
-            {
-                // The first frame on the call stack outside this library is the mod that called
-                // Register.
-                var self = typeof(CustomRuns).Assembly;
-                foreach (var f in new System.Diagnostics.StackTrace().GetFrames())
-                {
-                    var a = f.GetMethod()?.DeclaringType?.Assembly;
-                    if (a != null && a != self) return a.GetName().Name ?? "unknown";
-                }
-                return "unknown";
-            }
-            catch { return "unknown"; }
         }
     }
 }

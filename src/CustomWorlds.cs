@@ -295,7 +295,8 @@ namespace LuckyShot.CustomWorldAPI
             try { Registered?.Invoke(world); } catch { }
         }
 
-        private static string InferOwner()
+        /// <summary>The owner of a world or run registered without one: the calling mod's assembly name.</summary>
+        internal static string InferOwner()
         {
             try
             {
