@@ -14,6 +14,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using BepInEx.Logging;
 using Shooterlatro.Worlds;
 using UnityEngine;
@@ -233,12 +234,12 @@ namespace LuckyShot.CustomWorldAPI
             lock (Sync)
             {
                 // The values are copied to an array because Worlds is changed inside the loop.
-                foreach (var kv in System.Linq.Enumerable.ToArray(Worlds.Values))
+                foreach (var w in Worlds.Values.ToArray())
                 {
-                    ScenarioInjector.Remove(kv.Instance);
-                    kv.IsRegistered = false;
-                    Worlds.Remove(kv.Id);
-                    try { Unregistered?.Invoke(kv); } catch { }
+                    ScenarioInjector.Remove(w.Instance);
+                    w.IsRegistered = false;
+                    Worlds.Remove(w.Id);
+                    try { Unregistered?.Invoke(w); } catch { }
                 }
                 Pending.Clear();
             }
